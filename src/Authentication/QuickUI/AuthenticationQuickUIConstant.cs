@@ -1,0 +1,7 @@
+namespace Substantive.AspNetCore.Authentication.QuickUI
+{
+    internal static class AuthenticationQuickUIConstant
+    {
+        public const string SignInPath = $"/login";
+    }
+}
