@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using Substantive.AspNetCore.Authentication.QuickUI;
 
 namespace Substantive.AspNetCore;
 
@@ -15,6 +16,7 @@ namespace Substantive.AspNetCore;
 /// <param name="next"> The next middleware to invoke when passing this middleware. </param>
 /// <param name="options"> The <see cref="AuthUIOptions"/> that configure the middleware. </param>
 /// <param name="loggerFactory"> The <see cref="ILoggerFactory"/> to use. </param>
+/// <param name="quickUIOptions"> The <see cref="AuthenticationQuickUIOptions"/> that configure the sign-in redirect. </param>
 /// <exception cref="ArgumentNullException">
 /// <paramref name="next"/>, <paramref name="options"/>, or
 /// <paramref name="loggerFactory"/> is <c>null</c>.
@@ -23,11 +25,13 @@ namespace Substantive.AspNetCore;
 public class AuthenticationRedirectMiddleware(
     RequestDelegate next,
     IOptions<AuthUIOptions> options,
-    ILoggerFactory loggerFactory)
+    ILoggerFactory loggerFactory,
+    IOptions<AuthenticationQuickUIOptions> quickUIOptions)
 {
     private readonly RequestDelegate next = next ?? throw new ArgumentNullException(nameof(next));
     private readonly AuthUIOptions options = options == null ? throw new ArgumentNullException(nameof(options)) : options.Value;
     private readonly ILogger logger = loggerFactory?.CreateLogger<AuthenticationRedirectMiddleware>() ?? throw new ArgumentNullException(nameof(loggerFactory));
+    private readonly AuthenticationMiddleware authentication = new(next, quickUIOptions);
 
     /// <summary>
     /// Invokes the middleware for the request.
@@ -45,7 +49,24 @@ public class AuthenticationRedirectMiddleware(
             return;
         }
 
-        await next(context).ConfigureAwait(false);
+        var request = context.Request;
+        var host = options.RemoveWwwPrefix && request.Host.Host.StartsWith("www.", StringComparison.OrdinalIgnoreCase)
+            ? new HostString(request.Host.Value![4..])
+            : request.Host;
+        var path = request.Path.Value ?? string.Empty;
+        path = options.RemoveTrailingSlash && path.Length > 1 && path.EndsWith('/') ? path[..^1] : path;
+        path = options.LowercaseUrls ? path.ToLowerInvariant() : path;
+        var query = options.LowercaseQueryStrings ? new QueryString(request.QueryString.Value?.ToLowerInvariant()) : request.QueryString;
+
+        var url = UriHelper.BuildAbsolute(request.Scheme, host, request.PathBase, path, query);
+        if (url != request.GetEncodedUrl())
+        {
+            logger.LogDebug("Redirecting {RequestUrl} to {RedirectUrl}.", request.GetEncodedUrl(), url);
+            context.Response.Redirect(url, permanent: true);
+            return;
+        }
+
+        await authentication.Invoke(context).ConfigureAwait(false);
     }
 
     private static bool EnableMiddleware(HttpContext context)
