@@ -13,7 +13,7 @@ internal class AuthenticationMiddleware(RequestDelegate next, IOptions<Authentic
     {
         if (EnableMiddleware(context))
         {
-            var signInPath = new PathString("/login");
+            var signInPath = new PathString(AuthenticationQuickUIConstant.SignInPath);
 
             // Allow unauthenticated access to the login path
             var pathIsAutheticationEndpoint = context.Request.Path.StartsWithSegments(signInPath);
@@ -23,7 +23,7 @@ internal class AuthenticationMiddleware(RequestDelegate next, IOptions<Authentic
                 // Account for a configured host path base when constructing the redirect.
                 // The ASP.NET Core pipeline path will not include a host path base.
                 string hostPathBase = options.HostPathBase?.TrimEnd('/') ?? string.Empty;
-                string redirectPath = hostPathBase + "/login";
+                string redirectPath = hostPathBase + AuthenticationQuickUIConstant.SignInPath;
 
                 context.Response.Redirect(redirectPath);
                 return;

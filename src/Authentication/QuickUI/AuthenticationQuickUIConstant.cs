@@ -2,6 +2,6 @@ namespace Substantive.AspNetCore.Authentication.QuickUI
 {
     internal static class AuthenticationQuickUIConstant
     {
-        public const string SignInPath = $"/login";
+        public const string SignInPath = "/login";
     }
 }
