@@ -72,9 +72,9 @@ public class AuthenticationRedirectMiddleware(
     private static bool EnableMiddleware(HttpContext context)
     {
         var endpoint = context.GetEndpoint();
-        var disableUiaAttr = endpoint?.Metadata.GetMetadata<DisableAuthUIAttribute>();
+        var disableAuthUIAttr = endpoint?.Metadata.GetMetadata<DisableAuthUIAttribute>();
 
-        if (disableUiaAttr != null)
+        if (disableAuthUIAttr != null)
         {
             return false;
         }

@@ -16,9 +16,9 @@ internal class AuthenticationMiddleware(RequestDelegate next, IOptions<Authentic
             var signInPath = new PathString(AuthenticationQuickUIConstant.SignInPath);
 
             // Allow unauthenticated access to the login path
-            var pathIsAutheticationEndpoint = context.Request.Path.StartsWithSegments(signInPath);
+            var pathIsAuthenticationEndpoint = context.Request.Path.StartsWithSegments(signInPath);
 
-            if (!pathIsAutheticationEndpoint && !(context.User.Identity?.IsAuthenticated ?? false))
+            if (!pathIsAuthenticationEndpoint && !(context.User.Identity?.IsAuthenticated ?? false))
             {
                 // Account for a configured host path base when constructing the redirect.
                 // The ASP.NET Core pipeline path will not include a host path base.
