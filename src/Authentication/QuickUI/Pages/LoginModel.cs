@@ -52,7 +52,7 @@ namespace Substantive.AspNetCore.Authentication.QuickUI.Pages
             }
 
             // Don't allow redirects outside this site
-            string defaultRedirect = string.IsNullOrEmpty(options.HostPathBase) ? "/" : $"{options.HostPathBase}";
+            string defaultRedirect = string.IsNullOrEmpty(options.HostPathBase) ? "/" : options.HostPathBase;
             return Redirect(Url.IsLocalUrl(returnUrl) ? returnUrl : defaultRedirect);
         }
     }

@@ -26,7 +26,7 @@ namespace Substantive.AspNetCore.Authentication.QuickUI.Pages
             try
             {
                 // Redirect logic
-                string defaultRedirect = string.IsNullOrEmpty(options.HostPathBase) ? "/" : $"{options.HostPathBase}";
+                string defaultRedirect = string.IsNullOrEmpty(options.HostPathBase) ? "/" : options.HostPathBase;
                 returnUrl ??= defaultRedirect;
 
                 // Clear the current session / sign-in cookie.
