@@ -11,10 +11,10 @@ namespace Substantive.AspNetCore.Authentication.QuickUI.Pages
     internal class LogoutModel : PageModel
     {
         private readonly SignInManager<UserAccount> signInManager;
-        private readonly ILogger<LoginModel> logger;
+        private readonly ILogger<LogoutModel> logger;
         private readonly AuthenticationQuickUIOptions options;
 
-        public LogoutModel(SignInManager<UserAccount> signInManager, ILogger<LoginModel> logger, IOptions<AuthenticationQuickUIOptions> options)
+        public LogoutModel(SignInManager<UserAccount> signInManager, ILogger<LogoutModel> logger, IOptions<AuthenticationQuickUIOptions> options)
         {
             this.signInManager = signInManager;
             this.logger = logger;
